@@ -75,7 +75,6 @@ namespace SuperSocket.SocketBase
     public abstract class AppSession<TAppSession> where TAppSession : AppSession<TAppSession>, new()
     {
         internal TcpClient Client;
-        bool closed;
 
         public string SessionID { get; } = Guid.NewGuid().ToString();
 
@@ -85,13 +84,12 @@ namespace SuperSocket.SocketBase
 
         public void Send(string message)
         {
-            if (!closed)
+            if (Client.Connected)
                 Client.GetStream().Write(Encoding.UTF8.GetBytes(message));
         }
 
         public void Close()
         {
-            closed = true;
             Client.Close();
         }
     }
