@@ -23,13 +23,14 @@ namespace SensorHub.TempHumi
             string pdu = requestInfo.Parameters[6];
             string simType = requestInfo.Parameters[7];
             string tagData = requestInfo.Parameters[8];
-            // The "-" check runs before logging and decoding, but nothing returns after Close, so
-            // the rest of the method still executes for that frame.
+            // The "-" check runs before logging and decoding; such a frame only gets the reply and
+            // the session is closed.
             string deploy = requestInfo.Parameters[9];
             if (deploy.Contains("-"))
             {
                 session.Send("HTTP/1.1 200 OK\r\n\r\n\r\n");
                 session.Close();
+                return;
             }
 
             string devTypeDict = "TempHumi";

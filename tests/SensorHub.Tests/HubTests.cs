@@ -88,7 +88,7 @@ namespace SensorHub.Tests
         public void DashDeployGetsHttpOkAndIsClosed()
         {
             Assert.Equal("HTTP/1.1 200 OK\r\n\r\n\r\n", Send("05", WorkedExample, "-"));
-            Assert.True(SpinWait.SpinUntil(() => { lock (Console.Out) return log.ToString().Contains("\"mType\":\"Data\""); }, 5000));
+            Assert.False(SpinWait.SpinUntil(() => { lock (Console.Out) return log.ToString().Contains("\"mType\":\"Data\""); }, 1000));
         }
 
         [Fact]
