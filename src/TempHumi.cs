@@ -173,7 +173,7 @@ namespace SensorHub.TempHumi
 
                 // The response operation type depends on whether the deploy field is exactly
                 // "433".
-                byte[] body = new byte[] { Common.getRespOperType(opeType, deploy == "433" ? true : false), 0x94 };
+                byte[] body = new byte[] { Common.getRespOperType(opeType, deploy == "433"), 0x94 };
                 Common.sendConfig(session, devCode, deptCode, deploy, body);
             }
         }
