@@ -38,8 +38,7 @@ namespace SensorHub.TempHumi
             int num = Math.Min(len / 4, available);
             for (int i = 0; i < num; i++)
             {
-                float f = strHexToFloat(str.Substring(i * 8, 8));
-                DataList.Add(f);
+                DataList.Add(strHexToFloat(str.Substring(i * 8, 8)));
             }
         }
         float strHexToFloat(string src)
@@ -52,8 +51,7 @@ namespace SensorHub.TempHumi
             b[1] = byte.Parse(src.Substring(2, 2), NumberStyles.HexNumber);
             b[2] = byte.Parse(src.Substring(4, 2), NumberStyles.HexNumber);
             b[3] = byte.Parse(src.Substring(6, 2), NumberStyles.HexNumber);
-            float result = BitConverter.ToSingle(b, 0);
-            return result;
+            return BitConverter.ToSingle(b, 0);
         }
     }
 }
